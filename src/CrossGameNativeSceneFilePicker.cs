@@ -54,7 +54,7 @@ namespace StudioLoadUnfreeze
             // its length. The filter is null-separated pairs ending in a double null.
             var dialog = new OpenFileName
             {
-                StructSize = System.Runtime.InteropServices.Marshal.SizeOf<OpenFileName>(),
+                StructSize = Marshal.SizeOf<OpenFileName>(),
                 Filter = "Studio Scene (*.png)\0*.png\0All Files (*.*)\0*.*\0\0",
                 File = new string('\0', 4096),
                 MaxFile = 4096,
